@@ -1,0 +1,132 @@
+// The host's scenes: builds in code the objects, components and field values that an engine project keeps in its scene files.
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+public static class Scenes
+{
+	public static void Register()
+	{
+		Engine.Scenes["intro"] = Intro;
+		Engine.Scenes["game"] = Game;
+	}
+
+	static void Intro()
+	{
+		IntroScreen intro = (IntroScreen)Make("Intro", null, 0, 0, typeof(IntroScreen)).GetComponent(typeof(IntroScreen));
+		intro.fadeTime = 3;
+		intro.splash = Make("Splash", intro.gameObject, 0, 0);
+		intro.loading = Make("Loading", intro.gameObject, 0, 0);
+	}
+
+	static void Game()
+	{
+		GameObject camera = Make("Main Camera", null, 6, -4, typeof(Camera));
+		camera.tag = "MainCamera";
+		camera.transform.position = new Vector3(6, 30, -4);
+
+		GameObject gui = Make("GUI", null, 1000, 0, typeof(GUIController));
+		GUIController controller = Get<GUIController>(gui);
+		controller.GUICamera = Get<Camera>(Make("GUICamera", gui, 0, 0, typeof(Camera)));
+		controller.GUICamera.transform.localPosition = new Vector3(0, 10, 0);
+		controller.screens = new GameObject[Enum.GetValues(typeof(GUIScreens)).Length];
+		for (int i = 1; i < controller.screens.Length; i++)
+		{
+			controller.screens[i] = Make(((GUIScreens)i).ToString(), gui, 100 * i, 0);
+		}
+		Func<GUIScreens, GameObject> screen = s => controller.screens[(int)s];
+
+		Logo logo = (Logo)Make("logo", controller.GUICamera.gameObject, -20, 14, typeof(Logo)).GetComponent(typeof(Logo));
+		logo.transform.localPosition = new Vector3(-20, -5, 14);
+		logo.backButton = Button("BackButton", logo.gameObject, 0, -3, logo.gameObject, "Back");
+
+		MainMenu main = (MainMenu)screen(GUIScreens.MainMenu).AddComponent(typeof(MainMenu));
+		main.quitButton = Button("QuitButton", main.gameObject, -10, -10, gui, "Quit");
+		main.buyFullButton = GoTo("BuyFullButton", main.gameObject, 10, -10, GUIScreens.DemoMenu);
+		GoTo("PlayButton", main.gameObject, 0, 0, GUIScreens.PlayMenu);
+		main.popupPanel = Button("PopupPanel", main.gameObject, 10, 8);
+		main.popupPanel.AddComponent(typeof(URLClickButton));
+		Get<GUIButton>(main.popupPanel).enabled = false;
+		main.newsText = (TextMesh)Make("NewsText", main.popupPanel, 0, 0, typeof(TextMesh)).GetComponent(typeof(TextMesh));
+		main.versionText = Make("VersionText", main.gameObject, 15, -12, typeof(TextMesh)).transform;
+		GoTo("BackButton", screen(GUIScreens.PlayMenu), 0, -10, GUIScreens.MainMenu);
+		GoTo("BackButton", screen(GUIScreens.DemoMenu), 0, -10, GUIScreens.MainMenu);
+		Get<URLClickButton>(Button("FullVersionButton", screen(GUIScreens.DemoMenu), 0, 0, null, "OnClick").AddComponent(typeof(URLClickButton)).gameObject).url = "http://www.gamenews.example/full";
+
+		Make("Sounds", null, 0, 0, typeof(Sounds));
+		Get<Lightning>(Make("Lightning", null, 0, 0, typeof(Lightning))).effect = Hidden("Effect", GameObject.Find("Lightning"));
+		Get<Rain>(Make("Rain", null, 0, 0, typeof(Rain))).effect = Hidden("Effect", GameObject.Find("Rain"));
+		Placeholders();
+	}
+
+	static GameObject Make(string name, GameObject parent, float x, float z, params Type[] parts)
+	{
+		GameObject g = new GameObject(name);
+		g.transform.parent = parent == null ? null : parent.transform;
+		g.transform.localPosition = new Vector3(x, 0, z);
+		foreach (Type part in parts)
+		{
+			g.AddComponent(part);
+		}
+		return g;
+	}
+
+	static GameObject Hidden(string name, GameObject parent)
+	{
+		GameObject g = Make(name, parent, 0, 0);
+		g.active = false;
+		return g;
+	}
+
+	static T Get<T>(GameObject g) where T : Component
+	{
+		return (T)g.GetComponent(typeof(T));
+	}
+
+	// A collider with a GUIButton that sends its message to the target (to itself when null).
+	static GameObject Button(string name, GameObject parent, float x, float z, GameObject target = null, string message = "OnClick", string parameter = null)
+	{
+		GameObject g = Make(name, parent, x, z, typeof(Collider), typeof(GUIButton));
+		Get<Collider>(g).size = new Vector3(4, 0.2f, 2);
+		GUIButton b = Get<GUIButton>(g);
+		b.target = target ?? g;
+		b.message = message;
+		b.parameter = parameter;
+		return g;
+	}
+
+	static GameObject GoTo(string name, GameObject parent, float x, float z, GUIScreens to)
+	{
+		GameObject g = Button(name, parent, x, z);
+		Get<GoToScreen>(g.AddComponent(typeof(GoToScreen)).gameObject).screen = to;
+		return g;
+	}
+
+	// Art is a blank placeholder: each null public field of these kinds gets a blank one named after the field.
+	static void Placeholders()
+	{
+		Type[] kinds = { typeof(Mesh), typeof(Material), typeof(AudioClip), typeof(TextMesh), typeof(MeshFilter), typeof(Transform), typeof(GameObject) };
+		foreach (GameObject g in GameObject.all.ToList())
+		{
+			foreach (Component c in g.GetComponents(typeof(MonoBehaviour)))
+			{
+				foreach (FieldInfo f in c.GetType().GetFields().Where(f => kinds.Contains(f.FieldType) && f.GetValue(c) == null))
+				{
+					object blank;
+					if (typeof(Component).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(GameObject))
+					{
+						GameObject part = Make(f.Name, g, 0, 0);
+						blank = f.FieldType == typeof(GameObject) ? part : f.FieldType == typeof(Transform) ? part.transform : part.AddComponent(f.FieldType);
+					}
+					else
+					{
+						blank = Activator.CreateInstance(f.FieldType);
+						((UnityEngine.Object)blank).name = f.Name;
+					}
+					f.SetValue(c, blank);
+				}
+			}
+		}
+	}
+}
