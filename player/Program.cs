@@ -33,7 +33,7 @@ public static class Program
 				Frames((int)(float.Parse(a[1], CultureInfo.InvariantCulture) * 30));
 				break;
 			case "click":
-				Aim(target);
+				Input.mousePosition = ScreenPoint(target);
 				Click(0);
 				break;
 			case "clickat":
@@ -44,7 +44,7 @@ public static class Program
 				Click(1);
 				break;
 			case "hover":
-				Aim(target);
+				Input.mousePosition = ScreenPoint(target);
 				break;
 			case "key":
 				Input.Press(a[1]);
@@ -79,8 +79,8 @@ public static class Program
 		}
 	}
 
-	// The mouse goes where the camera that sees the object places it: the GUI camera for GUI objects.
-	static void Aim(GameObject target)
+	// Where the camera that sees the object places it on screen: the GUI camera for GUI objects.
+	public static Vector3 ScreenPoint(GameObject target)
 	{
 		GUIController gui = GUIController.Instance;
 		bool onGui = false;
@@ -88,7 +88,7 @@ public static class Program
 		{
 			onGui |= gui != null && t == gui.transform;
 		}
-		Input.mousePosition = (onGui ? gui.GUICamera : Camera.main).WorldToScreenPoint(target.transform.position);
+		return (onGui ? gui.GUICamera : Camera.main).WorldToScreenPoint(target.transform.position);
 	}
 
 	static void Click(int button)
@@ -98,10 +98,12 @@ public static class Program
 		Input.Press("up" + button);
 	}
 
+	// Each object with its place on the screen, as clickat takes it.
 	static void Show(Transform t, string indent)
 	{
 		TextMesh text = t.GetComponent(typeof(TextMesh)) as TextMesh;
-		Console.WriteLine(indent + t.name + (t.gameObject.active ? " " : " (hidden) ") + t.position + (text != null ? " \"" + text.text.Replace("\n", "\\n") + "\"" : ""));
+		Vector3 p = ScreenPoint(t.gameObject);
+		Console.WriteLine(indent + t.name + (t.gameObject.active ? "" : " (hidden)") + " at " + (int)p.x + " " + (int)p.y + (text != null ? " \"" + text.text.Replace("\n", "\\n") + "\"" : ""));
 		foreach (Transform child in t)
 		{
 			Show(child, indent + "  ");

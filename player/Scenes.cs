@@ -54,6 +54,35 @@ public static class Scenes
 		GoTo("BackButton", screen(GUIScreens.DemoMenu), 0, -10, GUIScreens.MainMenu);
 		Get<URLClickButton>(Button("FullVersionButton", screen(GUIScreens.DemoMenu), 0, 0, null, "OnClick").AddComponent(typeof(URLClickButton)).gameObject).url = "http://www.gamenews.example/full";
 
+		GameObject prefabs = Hidden("Prefabs", null);
+		GameObject play = screen(GUIScreens.PlayMenu);
+		play.AddComponent(typeof(PlayMenu));
+		string[] modes = Enum.GetNames(typeof(PlayerMode));
+		for (int i = 0; i < modes.Length; i++)
+		{
+			Button(modes[i] + "Button", play, 6 * i - 9, 0, play, "SelectMode", modes[i]);
+		}
+
+		MapSelectScreen maps = (MapSelectScreen)screen(GUIScreens.MapSelectMenu).AddComponent(typeof(MapSelectScreen));
+		maps.gameObject.AddComponent(typeof(FadeMaterials));
+		maps.controller = (ScrollListController)maps.gameObject.AddComponent(typeof(ScrollListController));
+		GoTo("DownloadMapsButton", Make("GUIObjects", maps.gameObject, 0, 0), 15, -12, GUIScreens.DemoMenu);
+		maps.startButton = Get<GoToScreen>(GoTo("StartButton", maps.gameObject, 0, -12, GUIScreens.GameMenu));
+		maps.levelObjectsContainer = Make("LevelObjects", maps.gameObject, 0, 0);
+		maps.sortName = (MeshFilter)Button("SortName", maps.gameObject, -10, 12, maps.gameObject, "SortBy", "name").AddComponent(typeof(MeshFilter));
+		maps.sortDate = (MeshFilter)Button("SortDate", maps.gameObject, -5, 12, maps.gameObject, "SortBy", "date").AddComponent(typeof(MeshFilter));
+		maps.sortRating = (MeshFilter)Button("SortRating", maps.gameObject, 0, 12, maps.gameObject, "SortBy", "rating").AddComponent(typeof(MeshFilter));
+		maps.levelObjectPrefab = Make("LevelIcon", prefabs, 0, 0, typeof(Collider), typeof(LevelIcon));
+		Get<Collider>(maps.levelObjectPrefab).size = new Vector3(6, 0.2f, 4);
+		LevelIcon icon = Get<LevelIcon>(maps.levelObjectPrefab);
+		icon.deleteButton = Button("DeleteButton", icon.gameObject, 0, 3.5f);
+		icon.deleteButton.AddComponent(typeof(DeleteButton));
+		icon.rating = Stars(icon.gameObject);
+		GameObject delete = screen(GUIScreens.DeleteMapMenu);
+		delete.AddComponent(typeof(DeleteMapMenu));
+		Button("ConfirmButton", delete, -5, -5, delete, "Confirm");
+		GoTo("CancelButton", delete, 5, -5, GUIScreens.MapSelectMenu);
+
 		Make("Sounds", null, 0, 0, typeof(Sounds));
 		Get<Lightning>(Make("Lightning", null, 0, 0, typeof(Lightning))).effect = Hidden("Effect", GameObject.Find("Lightning"));
 		Get<Rain>(Make("Rain", null, 0, 0, typeof(Rain))).effect = Hidden("Effect", GameObject.Find("Rain"));
@@ -70,6 +99,14 @@ public static class Scenes
 			g.AddComponent(part);
 		}
 		return g;
+	}
+
+	// A Rating with five stars.
+	static Rating Stars(GameObject parent)
+	{
+		Rating rating = (Rating)Make("Rating", parent, 0, -2.5f, typeof(Rating)).GetComponent(typeof(Rating));
+		rating.stars = Enumerable.Range(1, 5).Select(i => Make("Star" + i, rating.gameObject, i - 3, 0)).ToArray();
+		return rating;
 	}
 
 	static GameObject Hidden(string name, GameObject parent)

@@ -114,7 +114,7 @@ public class MapSelectScreen : MonoBehaviour , IScrollListDispatcher
 		
 		InstantiateLevelObjects();
 		
-		if(GameController.Mode == PlayerMode.Singleplayer)
+		if(GameController.Mode == PlayerMode.SinglePlayer)
 		{
 			difficultyGUI.SetActiveRecursively(true);
 		}

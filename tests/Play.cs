@@ -32,6 +32,12 @@ public class Play
 		}
 	}
 
+	public void Click(GameObject target)
+	{
+		Vector3 p = Program.ScreenPoint(target);
+		Run("clickat " + p.x + " " + p.y);
+	}
+
 	public T Get<T>(string path) where T : Component
 	{
 		return (T)Program.Lookup(path).GetComponent(typeof(T));

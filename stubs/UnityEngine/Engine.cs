@@ -95,6 +95,10 @@ namespace UnityEngine
 			{
 				Kill(child.gameObject);
 			}
+			if (g.transform.parent != null)
+			{
+				g.transform.parent.children.Remove(g.transform);
+			}
 			g.destroyed = true;
 			g.components.ForEach(c => c.destroyed = true);
 			routines.ForEach(r => r.done |= r.owner.gameObject == g);

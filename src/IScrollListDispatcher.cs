@@ -1,0 +1,5 @@
+//Is told which object of its scroll list is current
+public interface IScrollListDispatcher
+{
+	void CurrentIndex(int index);
+}
