@@ -22,28 +22,28 @@ public static class Scenes
 
 	static void Game()
 	{
-		GameObject camera = Make("Main Camera", null, 6, -4, typeof(Camera));
+		GameObject camera = Make("Main Camera", null, 0, 0, typeof(Camera));
 		camera.tag = "MainCamera";
-		camera.transform.position = new Vector3(6, 30, -4);
+		camera.transform.position = new Vector3(-4, 30, 6);
 
-		GameObject gui = Make("GUI", null, 1000, 0, typeof(GUIController));
+		GameObject gui = Make("GUI", null, 0, 1000, typeof(GUIController));
 		GUIController controller = Get<GUIController>(gui);
 		controller.GUICamera = Get<Camera>(Make("GUICamera", gui, 0, 0, typeof(Camera)));
 		controller.GUICamera.transform.localPosition = new Vector3(0, 10, 0);
 		controller.screens = new GameObject[Enum.GetValues(typeof(GUIScreens)).Length];
 		for (int i = 1; i < controller.screens.Length; i++)
 		{
-			controller.screens[i] = Make(((GUIScreens)i).ToString(), gui, 100 * i, 0);
+			controller.screens[i] = Make(((GUIScreens)i).ToString(), gui, 0, 100 * i);
 		}
 		Func<GUIScreens, GameObject> screen = s => controller.screens[(int)s];
 
 		Logo logo = (Logo)Make("logo", controller.GUICamera.gameObject, -20, 14, typeof(Logo)).GetComponent(typeof(Logo));
-		logo.transform.localPosition = new Vector3(-20, -5, 14);
+		logo.transform.localPosition += new Vector3(0, -5, 0);
 		logo.backButton = Button("BackButton", logo.gameObject, 0, -3, logo.gameObject, "Back");
 
 		MainMenu main = (MainMenu)screen(GUIScreens.MainMenu).AddComponent(typeof(MainMenu));
-		main.quitButton = Button("QuitButton", main.gameObject, -10, -10, gui, "Quit");
-		main.buyFullButton = GoTo("BuyFullButton", main.gameObject, 10, -10, GUIScreens.DemoMenu);
+		main.quitButton = Button("QuitButton", main.gameObject, -10, -12, gui, "Quit");
+		main.buyFullButton = GoTo("BuyFullButton", main.gameObject, -10, -5, GUIScreens.DemoMenu);
 		GoTo("PlayButton", main.gameObject, 0, 0, GUIScreens.PlayMenu);
 		main.popupPanel = Button("PopupPanel", main.gameObject, 10, 8);
 		main.popupPanel.AddComponent(typeof(URLClickButton));
@@ -73,7 +73,7 @@ public static class Scenes
 		maps.sortDate = (MeshFilter)Button("SortDate", maps.gameObject, -5, 12, maps.gameObject, "SortBy", "date").AddComponent(typeof(MeshFilter));
 		maps.sortRating = (MeshFilter)Button("SortRating", maps.gameObject, 0, 12, maps.gameObject, "SortBy", "rating").AddComponent(typeof(MeshFilter));
 		maps.levelObjectPrefab = Make("LevelIcon", prefabs, 0, 0, typeof(Collider), typeof(LevelIcon));
-		Get<Collider>(maps.levelObjectPrefab).size = new Vector3(6, 0.2f, 4);
+		Get<Collider>(maps.levelObjectPrefab).size = new Vector3(4, 0.2f, 6);
 		LevelIcon icon = Get<LevelIcon>(maps.levelObjectPrefab);
 		icon.deleteButton = Button("DeleteButton", icon.gameObject, 0, 3.5f);
 		icon.deleteButton.AddComponent(typeof(DeleteButton));
@@ -89,11 +89,12 @@ public static class Scenes
 		Placeholders();
 	}
 
-	static GameObject Make(string name, GameObject parent, float x, float z, params Type[] parts)
+	// An object x to the right of its parent and y up, as the cameras show it.
+	static GameObject Make(string name, GameObject parent, float x, float y, params Type[] parts)
 	{
 		GameObject g = new GameObject(name);
 		g.transform.parent = parent == null ? null : parent.transform;
-		g.transform.localPosition = new Vector3(x, 0, z);
+		g.transform.localPosition = new Vector3(y, 0, -x);
 		foreach (Type part in parts)
 		{
 			g.AddComponent(part);
@@ -122,10 +123,10 @@ public static class Scenes
 	}
 
 	// A collider with a GUIButton that sends its message to the target (to itself when null).
-	static GameObject Button(string name, GameObject parent, float x, float z, GameObject target = null, string message = "OnClick", string parameter = null)
+	static GameObject Button(string name, GameObject parent, float x, float y, GameObject target = null, string message = "OnClick", string parameter = null)
 	{
-		GameObject g = Make(name, parent, x, z, typeof(Collider), typeof(GUIButton));
-		Get<Collider>(g).size = new Vector3(4, 0.2f, 2);
+		GameObject g = Make(name, parent, x, y, typeof(Collider), typeof(GUIButton));
+		Get<Collider>(g).size = new Vector3(2, 0.2f, 4);
 		GUIButton b = Get<GUIButton>(g);
 		b.target = target ?? g;
 		b.message = message;
@@ -133,9 +134,9 @@ public static class Scenes
 		return g;
 	}
 
-	static GameObject GoTo(string name, GameObject parent, float x, float z, GUIScreens to)
+	static GameObject GoTo(string name, GameObject parent, float x, float y, GUIScreens to)
 	{
-		GameObject g = Button(name, parent, x, z);
+		GameObject g = Button(name, parent, x, y);
 		Get<GoToScreen>(g.AddComponent(typeof(GoToScreen)).gameObject).screen = to;
 		return g;
 	}

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-//Lays its objects out in a row around the current one; a click on one of them makes it current
+//Lays its objects out in a row, left to right, around the current one; a click on one of them makes it current
 public class ScrollListController : MonoBehaviour
 {
 	public GameObject[] objects;
@@ -11,7 +11,7 @@ public class ScrollListController : MonoBehaviour
 	{
 		for (int i = 0; i < objects.Length; i++)
 		{
-			objects[i].transform.localPosition = new Vector3((i - index) * spacing, 0, 0);
+			objects[i].transform.localPosition = new Vector3(0, 0, (index - i) * spacing);
 		}
 		IScrollListDispatcher dispatcher = GetComponent(typeof(IScrollListDispatcher)) as IScrollListDispatcher;
 		if (dispatcher != null)

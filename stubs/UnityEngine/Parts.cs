@@ -124,7 +124,8 @@ namespace UnityEngine
 		}
 	}
 
-	// Orthographic, looking straight down: screen x and y are world x and z around the camera.
+	// Orthographic, looking straight down (-y) at a fixed scale: screen x runs along world -z and screen y
+	// along world x, around the camera's position, as the game's screens are laid out.
 	public class Camera : Behaviour
 	{
 		public float nearClipPlane = 0.3f;
@@ -142,13 +143,13 @@ namespace UnityEngine
 		public Vector3 WorldToScreenPoint(Vector3 p)
 		{
 			Vector3 c = transform.position;
-			return new Vector3((p.x - c.x) * pixelsPerUnit + Screen.width / 2f, (p.z - c.z) * pixelsPerUnit + Screen.height / 2f, c.y - p.y);
+			return new Vector3((c.z - p.z) * pixelsPerUnit + Screen.width / 2f, (p.x - c.x) * pixelsPerUnit + Screen.height / 2f, c.y - p.y);
 		}
 
 		public Vector3 ScreenToWorldPoint(Vector3 s)
 		{
 			Vector3 c = transform.position;
-			return new Vector3(c.x + (s.x - Screen.width / 2f) / pixelsPerUnit, c.y - s.z, c.z + (s.y - Screen.height / 2f) / pixelsPerUnit);
+			return new Vector3(c.x + (s.y - Screen.height / 2f) / pixelsPerUnit, c.y - s.z, c.z - (s.x - Screen.width / 2f) / pixelsPerUnit);
 		}
 
 		public Ray ScreenPointToRay(Vector3 s)
