@@ -2,6 +2,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using MonsterBallModel;
 using UnityEngine;
 
 public static class Scenes
@@ -14,7 +15,7 @@ public static class Scenes
 
 	static void Intro()
 	{
-		IntroScreen intro = (IntroScreen)Make("Intro", null, 0, 0, typeof(IntroScreen)).GetComponent(typeof(IntroScreen));
+		IntroScreen intro = Add<IntroScreen>(Make("Intro", null, 0, 0));
 		intro.fadeTime = 3;
 		intro.splash = Make("Splash", intro.gameObject, 0, 0);
 		intro.loading = Make("Loading", intro.gameObject, 0, 0);
@@ -24,37 +25,67 @@ public static class Scenes
 	{
 		GameObject camera = Make("Main Camera", null, 0, 0, typeof(Camera));
 		camera.tag = "MainCamera";
-		camera.transform.position = new Vector3(-4, 30, 6);
+		camera.transform.position = new Vector3(-4, 30, -6);
+		GameObject prefabs = Hidden("Prefabs", null);
+
+		GameObject game = Make("Game", null, 0, 0, typeof(Grid), typeof(GridView), typeof(BallsGameView), typeof(GameController));
+		Collider board = Add<Collider>(Make("Board", game, 0, 0));
+		board.size = new Vector3(1000, 0.1f, 1000);
+		board.gameObject.layer = 8;
+		BallsGameView view = Get<BallsGameView>(game);
+		view.grid = Get<Grid>(game);
+		view.greenBallPrefab = Ball("GreenBall", prefabs);
+		view.redBallPrefab = Ball("RedBall", prefabs);
+		view.whiteBallPrefab = Ball("WhiteBall", prefabs);
+		view.emptyPrefab = Make("Empty", prefabs, 0, 0);
+		view.pathLinePrefab = Make("PathLine", prefabs, 0, 0);
+		GridView tiles = Get<GridView>(game);
+		tiles.tilePrefabs = new GameObject[Enum.GetValues(typeof(TileType)).Length];
+		for (int t = 1; t < tiles.tilePrefabs.Length; t++)
+		{
+			TileType type = (TileType)t;
+			GameObject tile = Make(type.ToString(), prefabs, 0, 0, typeof(Collider), typeof(TileObject), typeof(AnimationDisabledCombiner));
+			tile.layer = 10;
+			Get<Collider>(tile).size = new Vector3(1.6f, 0.2f, 1.6f);
+			Type part = type == TileType.Catapult ? typeof(CatapultView) : type == TileType.Fortress ? typeof(FortressView) : type == TileType.Base ? typeof(BaseView) : null;
+			if (part != null)
+			{
+				tile.AddComponent(part);
+			}
+			tiles.tilePrefabs[t] = tile;
+		}
+		Resources.assets["WinCamera"] = Make("WinCamera", prefabs, 0, 0);
+		Make("Bedroom", null, 0, 0);
+		Make("ContextSensitiveMouseCursor", null, 0, 0, typeof(MouseCursor));
 
 		GameObject gui = Make("GUI", null, 0, 1000, typeof(GUIController));
 		GUIController controller = Get<GUIController>(gui);
-		controller.GUICamera = Get<Camera>(Make("GUICamera", gui, 0, 0, typeof(Camera)));
+		controller.GUICamera = Add<Camera>(Make("GUICamera", gui, 0, 0));
 		controller.GUICamera.transform.localPosition = new Vector3(0, 10, 0);
 		controller.screens = new GameObject[Enum.GetValues(typeof(GUIScreens)).Length];
 		for (int i = 1; i < controller.screens.Length; i++)
 		{
-			controller.screens[i] = Make(((GUIScreens)i).ToString(), gui, 0, 100 * i);
+			controller.screens[i] = (GUIScreens)i == GUIScreens.GameOverMenu ? gui : Make(((GUIScreens)i).ToString(), gui, 0, 100 * i);
 		}
 		Func<GUIScreens, GameObject> screen = s => controller.screens[(int)s];
 
-		Logo logo = (Logo)Make("logo", controller.GUICamera.gameObject, -20, 14, typeof(Logo)).GetComponent(typeof(Logo));
+		Logo logo = Add<Logo>(Make("logo", controller.GUICamera.gameObject, -20, 14));
 		logo.transform.localPosition += new Vector3(0, -5, 0);
 		logo.backButton = Button("BackButton", logo.gameObject, 0, -3, logo.gameObject, "Back");
 
-		MainMenu main = (MainMenu)screen(GUIScreens.MainMenu).AddComponent(typeof(MainMenu));
+		MainMenu main = Add<MainMenu>(screen(GUIScreens.MainMenu));
 		main.quitButton = Button("QuitButton", main.gameObject, -10, -12, gui, "Quit");
 		main.buyFullButton = GoTo("BuyFullButton", main.gameObject, -10, -5, GUIScreens.DemoMenu);
 		GoTo("PlayButton", main.gameObject, 0, 0, GUIScreens.PlayMenu);
 		main.popupPanel = Button("PopupPanel", main.gameObject, 10, 8);
 		main.popupPanel.AddComponent(typeof(URLClickButton));
 		Get<GUIButton>(main.popupPanel).enabled = false;
-		main.newsText = (TextMesh)Make("NewsText", main.popupPanel, 0, 0, typeof(TextMesh)).GetComponent(typeof(TextMesh));
+		main.newsText = Add<TextMesh>(Make("NewsText", main.popupPanel, 0, 0));
 		main.versionText = Make("VersionText", main.gameObject, 15, -12, typeof(TextMesh)).transform;
-		GoTo("BackButton", screen(GUIScreens.PlayMenu), 0, -10, GUIScreens.MainMenu);
+		Add<URLClickButton>(Button("FullVersionButton", screen(GUIScreens.DemoMenu), 0, 0)).url = "http://www.gamenews.example/full";
 		GoTo("BackButton", screen(GUIScreens.DemoMenu), 0, -10, GUIScreens.MainMenu);
-		Get<URLClickButton>(Button("FullVersionButton", screen(GUIScreens.DemoMenu), 0, 0, null, "OnClick").AddComponent(typeof(URLClickButton)).gameObject).url = "http://www.gamenews.example/full";
+		GoTo("BackButton", screen(GUIScreens.DemoPopupMenu), 0, -10, GUIScreens.MainMenu);
 
-		GameObject prefabs = Hidden("Prefabs", null);
 		GameObject play = screen(GUIScreens.PlayMenu);
 		play.AddComponent(typeof(PlayMenu));
 		string[] modes = Enum.GetNames(typeof(PlayerMode));
@@ -62,16 +93,17 @@ public static class Scenes
 		{
 			Button(modes[i] + "Button", play, 6 * i - 9, 0, play, "SelectMode", modes[i]);
 		}
+		GoTo("BackButton", play, 0, -10, GUIScreens.MainMenu);
 
-		MapSelectScreen maps = (MapSelectScreen)screen(GUIScreens.MapSelectMenu).AddComponent(typeof(MapSelectScreen));
+		MapSelectScreen maps = Add<MapSelectScreen>(screen(GUIScreens.MapSelectMenu));
 		maps.gameObject.AddComponent(typeof(FadeMaterials));
-		maps.controller = (ScrollListController)maps.gameObject.AddComponent(typeof(ScrollListController));
+		maps.controller = Add<ScrollListController>(maps.gameObject);
 		GoTo("DownloadMapsButton", Make("GUIObjects", maps.gameObject, 0, 0), 15, -12, GUIScreens.DemoMenu);
 		maps.startButton = Get<GoToScreen>(GoTo("StartButton", maps.gameObject, 0, -12, GUIScreens.GameMenu));
 		maps.levelObjectsContainer = Make("LevelObjects", maps.gameObject, 0, 0);
-		maps.sortName = (MeshFilter)Button("SortName", maps.gameObject, -10, 12, maps.gameObject, "SortBy", "name").AddComponent(typeof(MeshFilter));
-		maps.sortDate = (MeshFilter)Button("SortDate", maps.gameObject, -5, 12, maps.gameObject, "SortBy", "date").AddComponent(typeof(MeshFilter));
-		maps.sortRating = (MeshFilter)Button("SortRating", maps.gameObject, 0, 12, maps.gameObject, "SortBy", "rating").AddComponent(typeof(MeshFilter));
+		maps.sortName = Add<MeshFilter>(Button("SortName", maps.gameObject, -10, 12, maps.gameObject, "SortBy", "name"));
+		maps.sortDate = Add<MeshFilter>(Button("SortDate", maps.gameObject, -5, 12, maps.gameObject, "SortBy", "date"));
+		maps.sortRating = Add<MeshFilter>(Button("SortRating", maps.gameObject, 0, 12, maps.gameObject, "SortBy", "rating"));
 		maps.levelObjectPrefab = Make("LevelIcon", prefabs, 0, 0, typeof(Collider), typeof(LevelIcon));
 		Get<Collider>(maps.levelObjectPrefab).size = new Vector3(4, 0.2f, 6);
 		LevelIcon icon = Get<LevelIcon>(maps.levelObjectPrefab);
@@ -82,11 +114,49 @@ public static class Scenes
 		delete.AddComponent(typeof(DeleteMapMenu));
 		Button("ConfirmButton", delete, -5, -5, delete, "Confirm");
 		GoTo("CancelButton", delete, 5, -5, GUIScreens.MapSelectMenu);
+		GameObject search = screen(GUIScreens.SearchForOpponentMenu);
+		search.AddComponent(typeof(SearchForOpponentMenu));
+		GoTo("BackButton", search, 0, -10, GUIScreens.MapSelectMenu);
+
+		GameObject gameMenu = screen(GUIScreens.GameMenu);
+		GameMenu menu = Add<GameMenu>(gameMenu);
+		menu.endGameButton = Get<GUIButton>(GoTo("EndGameButton", gameMenu, -20, -15, GUIScreens.ExitMenu));
+		Button("NextTurnButton", gameMenu, 20, -15, gameMenu, "NextTurn");
+		menu.yourTurn = Hidden("YourTurn", gameMenu);
+		Add<TurnDisplay>(Make("TurnLight", gameMenu, 20, 15));
+		Add<TutorialManager>(gameMenu);
+		Add<AchievementPopupManager>(gameMenu).popup = Hidden("Popup", gameMenu);
+		Button("YesButton", screen(GUIScreens.ExitMenu), -5, -5, game, "EndGame");
+		GoTo("NoButton", screen(GUIScreens.ExitMenu), 5, -5, GUIScreens.GameMenu);
+
+		GameOverScreen over = Add<GameOverScreen>(gui);
+		over.controller = Add<ScrollListController>(gui);
+		over.backButton = GoTo("BackButton", gui, -15, -12, GUIScreens.DemoPopupMenu);
+		over.replayButton = Button("ReplayButton", gui, -15, -7, game, "Replay");
+		over.playNextButton = Button("PlayNextButton", gui, -15, -2, game, "PlayNext");
+		over.rating = Stars(gui).gameObject;
+		over.achievementIconPrefab = Make("AchievementIcon", prefabs, 0, 0, typeof(MeshFilter), typeof(AchievementIconGameOver));
 
 		Make("Sounds", null, 0, 0, typeof(Sounds));
-		Get<Lightning>(Make("Lightning", null, 0, 0, typeof(Lightning))).effect = Hidden("Effect", GameObject.Find("Lightning"));
-		Get<Rain>(Make("Rain", null, 0, 0, typeof(Rain))).effect = Hidden("Effect", GameObject.Find("Rain"));
+		Add<Lightning>(Make("Lightning", null, 0, 0)).effect = Hidden("Effect", GameObject.Find("Lightning"));
+		Add<Rain>(Make("Rain", null, 0, 0)).effect = Hidden("Effect", GameObject.Find("Rain"));
 		Placeholders();
+	}
+
+	static GameObject Ball(string name, GameObject prefabs)
+	{
+		GameObject ball = Make(name, prefabs, 0, 0, typeof(Collider));
+		ball.layer = 9;
+		Get<Collider>(ball).size = new Vector3(1.5f, 1.5f, 1.5f);
+		BallView view = Add<BallView>(ball);
+		view.bazooka = Hidden("Bazooka", ball);
+		view.sickness = Hidden("Sickness", ball);
+		return ball;
+	}
+
+	static T Add<T>(GameObject g) where T : Component
+	{
+		return (T)g.AddComponent(typeof(T));
 	}
 
 	// An object x to the right of its parent and y up, as the cameras show it.
@@ -105,7 +175,7 @@ public static class Scenes
 	// A Rating with five stars.
 	static Rating Stars(GameObject parent)
 	{
-		Rating rating = (Rating)Make("Rating", parent, 0, -2.5f, typeof(Rating)).GetComponent(typeof(Rating));
+		Rating rating = Add<Rating>(Make("Rating", parent, 0, -2.5f));
 		rating.stars = Enumerable.Range(1, 5).Select(i => Make("Star" + i, rating.gameObject, i - 3, 0)).ToArray();
 		return rating;
 	}

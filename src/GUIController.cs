@@ -31,9 +31,10 @@ public class GUIController : MonoBehaviour
 		instance = this;
 	}
 	
+	//a saved game is resumed
 	void Start()
 	{
-		GoToScreen(GUIScreens.MainMenu);
+		GoToScreen(GameController.HasSave() ? GUIScreens.GameMenu : GUIScreens.MainMenu);
 	}
 	
 	public void GoToScreen(GUIScreens to)

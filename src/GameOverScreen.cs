@@ -155,7 +155,7 @@ public class GameOverScreen : MonoBehaviour, IGUIAlign
 			}
 			else
 			{
-				if(GameController.Mode == PlayerMode.Singleplayer && winPlayer.Tag == "green")
+				if(GameController.Mode == PlayerMode.SinglePlayer && winPlayer.Tag == "green")
 				{
 					playNextButton.active = true;
 				}

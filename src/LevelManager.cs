@@ -9,9 +9,9 @@ public class LevelManager
 {
 	public enum SortedBy { Name, Date, Rating }
 	
-	private static LevelManager instance = new LevelManager();
-	
 	private static readonly string genericFolder = Path.Combine(Path.GetDirectoryName(typeof(LevelManager).Assembly.Location), "Levels");
+	
+	private static LevelManager instance = new LevelManager();
 	
 	private List<LevelDescription> levels = new List<LevelDescription>();
 	private Dictionary<string, string> files = new Dictionary<string, string>();

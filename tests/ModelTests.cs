@@ -6,15 +6,9 @@ using Xunit;
 
 public class ModelTests
 {
-	// A game of rows of tile codes ("|" between rows) and units "owner row col size" (";" between units).
 	static MBModel Game(string rows, string units, string mode = "Annihilation")
 	{
-		string xml = "<level mode='" + mode + "'>" + string.Concat(rows.Split('|').Select(r => "<row>" + r + "</row>"));
-		foreach (string[] u in units.Split(';').Select(u => u.Split(' ')))
-		{
-			xml += "<unit owner='" + u[0] + "' row='" + u[1] + "' col='" + u[2] + "' size='" + u[3] + "'/>";
-		}
-		Combat.Init(xml + "</level>", CombatTypes.SinglePlayer, "G", "R");
+		Combat.Init(Play.Level(rows, units, mode), CombatTypes.SinglePlayer, "G", "R");
 		return Combat.Model;
 	}
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -22,6 +23,31 @@ public class Play
 		Scenes.Register();
 		Engine.Load(scene);
 		Run("wait 1");
+	}
+
+	// A level of rows of tile codes ("|" between rows) and units "owner row col size" (";" between units).
+	public static string Level(string rows, string units, string mode = "Annihilation", string name = "Test")
+	{
+		string xml = "<level name='" + name + "' description='A test level.' rating='2' date='2026-01-02' mode='" + mode + "'>";
+		xml += string.Concat(rows.Split('|').Select(r => "<row>" + r + "</row>"));
+		foreach (string[] u in units.Split(';').Select(u => u.Split(' ')))
+		{
+			xml += "<unit owner='" + u[0] + "' row='" + u[1] + "' col='" + u[2] + "' size='" + u[3] + "'/>";
+		}
+		return xml + "</level>";
+	}
+
+	// A game of the level in that mode, started through the menus, with the level as a user's level.
+	public static Play Game(string mode, string level)
+	{
+		Play p = new Play();
+		string folder = Path.Combine(Application.persistentDataPath, "Levels");
+		Directory.CreateDirectory(folder);
+		File.WriteAllText(Path.Combine(folder, "test.xml"), level);
+		p.Run("click GUI/MainMenu/PlayButton", "wait 0.5", "click GUI/PlayMenu/" + mode + "Button", "wait 0.5");
+		p.Click(p.Get<MapSelectScreen>("GUI/MapSelectMenu").controller.objects.First(o => ((LevelIcon)o.GetComponent(typeof(LevelIcon))).nameText.text == "Test"));
+		p.Run("click GUI/MapSelectMenu/StartButton", "wait 1");
+		return p;
 	}
 
 	public void Run(params string[] commands)

@@ -37,5 +37,10 @@ namespace NetworkedCombatEngine
 			ActionResolver = new ActionResolver();
 			State = CombatState.Game;
 		}
+		
+		public static Player GetReplayPlayer()
+		{
+			return ActionResolver.GetReplayPlayer();
+		}
 	}
 }

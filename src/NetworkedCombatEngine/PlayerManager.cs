@@ -1,12 +1,17 @@
 using System.Linq;
+using MessageBrockerSystem;
 
 namespace NetworkedCombatEngine
 {
-	//The two players, the winner, and whether the game is ready for the next action
+	//The two players, the winner, and whether both sides are ready for the next action
 	public class PlayerManager
 	{
 		public Player[] Players;
 		public Player Winner;
+		
+		//in a network game: this side's player, and whether the opponent has finished processing
+		public Player Me;
+		public bool RemoteReady;
 		
 		private bool ready;
 		
@@ -20,6 +25,11 @@ namespace NetworkedCombatEngine
 			return Players.First(p => p.Tag == tag);
 		}
 		
+		public Player GetMyPlayer()
+		{
+			return Me;
+		}
+		
 		public Player GetWinner()
 		{
 			return Winner;
@@ -29,13 +39,18 @@ namespace NetworkedCombatEngine
 		{
 			get
 			{
-				return ready;
+				return ready && (Combat.CombatType != CombatTypes.Multiplayer || RemoteReady);
 			}
 		}
 		
+		//in a network game the opponent is told
 		public void SetReadyStateOn()
 		{
 			ready = true;
+			if (Combat.CombatType == CombatTypes.Multiplayer)
+			{
+				MessageBroker.Instance.ForceSendMessage("GameActionMessages", new Message(Me, 2, null));
+			}
 		}
 		
 		public void SetReadyStateOff()

@@ -17,9 +17,10 @@ namespace NetworkedCombatEngine
 			return Current;
 		}
 		
+		//in a replay the recorded actions go, whoever's turn it is
 		public bool PlayerCanGo(Player player)
 		{
-			return player != null && player == Current;
+			return Combat.ReplayMode || player != null && player == Current;
 		}
 		
 		//a unit of the player on turn, alive, neither white nor in a fortress, that has not acted this turn

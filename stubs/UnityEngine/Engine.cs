@@ -80,7 +80,8 @@ namespace UnityEngine
 				foreach (Component c in g.components.ToList())
 				{
 					MonoBehaviour b = c as MonoBehaviour;
-					if (b != null && b.enabled && g.activeInHierarchy && (method != "Start" || !b.started))
+					// Start runs once, before the first Update.
+					if (b != null && b.enabled && g.activeInHierarchy && (method == "Start") != b.started)
 					{
 						b.started = true;
 						Call(b, method, null);
