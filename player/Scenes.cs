@@ -15,6 +15,7 @@ public static class Scenes
 
 	static void Intro()
 	{
+		Add<Camera>(Make("Main Camera", null, 0, 0)).tag = "MainCamera";
 		IntroScreen intro = Add<IntroScreen>(Make("Intro", null, 0, 0));
 		intro.fadeTime = 3;
 		intro.splash = Make("Splash", intro.gameObject, 0, 0);

@@ -31,11 +31,6 @@ namespace UnityEngine
 		{
 			return (a - b).magnitude;
 		}
-
-		public override string ToString()
-		{
-			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.0#}, {1:0.0#}, {2:0.0#})", x, y, z);
-		}
 	}
 
 	public struct Quaternion
