@@ -19,7 +19,8 @@ public class GameTests
 			if (ball != null)
 			{
 				Vector3 tile = view.grid.GetTile(unit.TileId).transform.position;
-				Assert.Equal(tile.x + tile.z, ball.transform.position.x + ball.transform.position.z, 3);
+				Assert.Equal(tile.x, ball.transform.position.x, 3);
+				Assert.Equal(tile.z, ball.transform.position.z, 3);
 				Assert.Equal(0.5f + 0.25f * unit.Size, ball.transform.localScale.x, 3);
 				Assert.Equal(unit.Mode == MonsterBallUnitMode.Bazooka, ((BallView)ball.GetComponent(typeof(BallView))).bazooka.active);
 			}
