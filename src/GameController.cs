@@ -49,9 +49,12 @@ public class GameController : MonoBehaviour
 		BallsGameView view = BallsGameView.Instance;
 		ArrayList actions = replay ? Combat.ActionResolver.History : new ArrayList();
 		view.ClearView();
-		level = LevelManager.Instance.GetLevelByName(LevelManager.Instance.CurrentDescription.Name);
 		gameLoaded = HasSave();
-		if (gameLoaded)
+		if (!gameLoaded)
+		{
+			level = LevelManager.Instance.GetLevelByName(LevelManager.Instance.CurrentDescription.Name);
+		}
+		else
 		{
 			XmlDocument save = new XmlDocument();
 			save.Load(SavePath);
