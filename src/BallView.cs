@@ -164,11 +164,12 @@ public class BallView : MonoBehaviour
 	
 	void Done()
 	{
-		if (SendCallback)
+		bool report = SendCallback;
+		SendCallback = true;
+		if (report)
 		{
 			view.AnimationDone();
 		}
-		SendCallback = true;
 	}
 	
 	public static IEnumerator Move(Transform t, Vector3 target, float time, Action done)

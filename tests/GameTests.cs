@@ -100,6 +100,7 @@ public class GameTests
 			}
 			Assert.Equal(game.Skip(2).Count(a => a != "next"), Combat.ActionResolver.History.Cast<object>().Count(a => !(a is NextTurnAction)));
 			Assert.DoesNotContain("ERROR", p.Log.ToString());
+			Assert.DoesNotContain("Error in coroutine", p.Log.ToString());
 			Assert.DoesNotContain("Illegal", p.Log.ToString());
 		}
 	}
