@@ -102,10 +102,10 @@ public class EndTests
 		Assert.Equal(PlayerMode.Tutorial, GameController.Mode);
 		Assert.StartsWith("Click your green ball", hint.text);
 		p.Run("click GreenBalls/green1", "wait 0.2", "click Game/Tile0_2", "wait 3");
-		Assert.StartsWith("Click a lit tile", hint.text);
+		Assert.StartsWith("Click the next-turn button", hint.text);
 		p.Run("click GUI/GameMenu/NextTurnButton", "wait 3");
 		Assert.Equal("green", Combat.TurnController.GetCurrentPlayer().Tag);
-		Assert.StartsWith("Click the next-turn button", hint.text);
+		Assert.StartsWith("Attack a smaller red ball", hint.text);
 		Assert.StartsWith("Green", p.Get<TextMesh>("GUI/GameMenu/TurnLight/text").text);
 		p.Run("click GreenBalls/green1", "wait 0.2", "click Game/Tile2_3", "wait 12");
 		Assert.Equal(GUIScreens.GameOverMenu, GUIController.Instance.CurrentScreen);
