@@ -27,6 +27,15 @@ public static class Program
 			Console.WriteLine("No object " + a.ElementAtOrDefault(1));
 			return;
 		}
+		if (a[0] == "click" || a[0] == "hover")
+		{
+			Vector3 p = ScreenPoint(target);
+			if (p.x < 0 || p.x > Screen.width || p.y < 0 || p.y > Screen.height)
+			{
+				Console.WriteLine("Not on the screen: " + a[1]);
+				return;
+			}
+		}
 		switch (a[0])
 		{
 			case "wait":
@@ -102,8 +111,12 @@ public static class Program
 	static void Show(Transform t, string indent)
 	{
 		TextMesh text = t.GetComponent(typeof(TextMesh)) as TextMesh;
+		Renderer renderer = t.renderer;
 		Vector3 p = ScreenPoint(t.gameObject);
-		Console.WriteLine(indent + t.name + (t.gameObject.active ? "" : " (hidden)") + " at " + (int)p.x + " " + (int)p.y + (text != null ? " \"" + text.text.Replace("\n", "\\n") + "\"" : ""));
+		Console.WriteLine(indent + t.name + (t.gameObject.active ? "" : " (hidden)") + " at " + (int)p.x + " " + (int)p.y
+			+ (t.localScale.x != 1 ? " scale " + t.localScale.x.ToString(CultureInfo.InvariantCulture) : "")
+			+ (renderer != null && !string.IsNullOrEmpty(renderer.material.name) ? " " + renderer.material.name : "")
+			+ (text != null ? " \"" + text.text.Replace("\n", "\\n") + "\"" : ""));
 		foreach (Transform child in t)
 		{
 			Show(child, indent + "  ");

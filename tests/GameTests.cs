@@ -167,6 +167,8 @@ public class GameTests
 	{
 		Play p = Play.Game("Hotseat", Play.Level(Board, "green 0 0 2;red 0 4 1"));
 		MBModel game = Combat.Model;
+		p.Run("click GUI/MainMenu/PlayButton", "wait 0.5");
+		Assert.Equal(GUIScreens.GameMenu, GUIController.Instance.CurrentScreen);
 		p.Run("click GUI/GameMenu/EndGameButton", "wait 0.5");
 		Assert.Equal(GUIScreens.ExitMenu, GUIController.Instance.CurrentScreen);
 		p.Run("click GUI/ExitMenu/NoButton", "wait 0.5");
