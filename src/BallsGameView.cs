@@ -163,6 +163,7 @@ public class BallsGameView : MonoBehaviour
 		Combat.ReplayMode = false;
 		ballObjects = new Hashtable();
 		ballsToUpdate = new ArrayList();
+		lookBehindEvents = new Hashtable();
 		
 		inputDisabled = false;
 	}
