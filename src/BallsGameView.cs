@@ -1437,11 +1437,8 @@ public class BallsGameView : MonoBehaviour
 		{
 			obj.SendMessage("Explosion");
 			
-			IEnumerator iter = evt.ExplodedUnits.GetEnumerator();
-			
-			while (iter.MoveNext())
+			foreach (MonsterBallUnit killed in evt.ExplodedUnits)
 			{
-				MonsterBallUnit killed = (MonsterBallUnit)iter.Current;
 				GameObject killedObj = GetBallObject(killed);
 				killedObj.SendMessage("SetNormalMode");
 				// Killed balls are shrunk to near-zero scale rather than destroyed, so the later
@@ -2202,21 +2199,11 @@ public class BallsGameView : MonoBehaviour
 	{
 		grid.ClearGroupState("selection");
 		
-		GridTile tile;
-		GridTile[,] tiles = grid.Tiles;
-		
-		int len0 = tiles.GetLength(0);
-		int len1 = tiles.GetLength(1);
-		
-		for (int i = 0; i < len0; i++)
+		foreach (GridTile tile in grid.Tiles)
 		{
-			for (int j = 0; j < len1; j++)
+			if (tile.GetState().name == "selected2")
 			{
-				tile = tiles[i, j];
-				if (tile.GetState().name == "selected2")
-				{
-					tile.SetState("default");
-				}
+				tile.SetState("default");
 			}
 		}
 	}
