@@ -771,7 +771,7 @@ public class BallsGameView : MonoBehaviour
 	public GameObject GetNearestEnemyObject(MonsterBallUnit unit)
 	{
 		MonsterBallUnit nearestUnit = null;
-		int neatestDistance = int.MaxValue;
+		int nearestDistance = int.MaxValue;
 		
 		foreach (MonsterBallUnit u in model.Units)
 		{
@@ -797,9 +797,9 @@ public class BallsGameView : MonoBehaviour
 			
 			int dist = model.Grid.GetTile(u.TileId).Distance(model.Grid.GetTile(unit.TileId));
 			
-			if (dist < neatestDistance)
+			if (dist < nearestDistance)
 			{
-				neatestDistance = dist;
+				nearestDistance = dist;
 				nearestUnit = u;
 			}
 		}
@@ -1472,7 +1472,7 @@ public class BallsGameView : MonoBehaviour
 	{
 		GameObject ball = null;
 		BallView bball = null;
-		bool spiting = false;
+		bool spitting = false;
 		
 		try
 		{
@@ -1481,12 +1481,12 @@ public class BallsGameView : MonoBehaviour
 			
 			AddBallToUpdate(ball);
 			
-			spiting = false;
+			spitting = false;
 			
 			if (LookBehindForEvent(e.Unit.Id, typeof(UnitSplittedEvent)))
 			{
 				DoSpitBall(ball, UseBehindEvent(e.Unit.Id) as UnitSplittedEvent);
-				spiting = true;
+				spitting = true;
 			}
 		}
 		catch (Exception ex)
@@ -1496,7 +1496,7 @@ public class BallsGameView : MonoBehaviour
 		
 		// The wait only happens when a spit was started. The 0.2 seconds matches the delay inside
 		// AnimateSpit before the ball is moved.
-		if (spiting)
+		if (spitting)
 		{
 			yield return new WaitForSeconds(0.2f);
 		}
@@ -1548,7 +1548,7 @@ public class BallsGameView : MonoBehaviour
 		GameObject attacker = null;
 		GameObject defender = null;
 		BallView ba = null;
-		bool spiting = false;
+		bool spitting = false;
 		
 		try
 		{
@@ -1559,11 +1559,11 @@ public class BallsGameView : MonoBehaviour
 			
 			ba = attacker.GetComponent("BallView") as BallView;
 			
-			spiting = false;
+			spitting = false;
 			if (LookBehindForEvent(thisEvent.Attacker.Id, typeof(UnitSplittedEvent)))
 			{
 				DoSpitBall(attacker, UseBehindEvent(thisEvent.Attacker.Id) as UnitSplittedEvent);
-				spiting = true;
+				spitting = true;
 			}
 		}
 		catch (Exception e)
@@ -1571,7 +1571,7 @@ public class BallsGameView : MonoBehaviour
 			Debug.Log("Error in coroutine: " + e.Message);
 		}
 		
-		if (spiting)
+		if (spitting)
 		{
 			yield return new WaitForSeconds(0.2f);
 		}
@@ -1764,8 +1764,8 @@ public class BallsGameView : MonoBehaviour
 	
 	private void BallAddedEventHandler(IResultEvent evt)
 	{
-		BallAddedEvent baae = evt as BallAddedEvent;
-		MonsterBallUnit unit = baae.Unit;
+		BallAddedEvent bae = evt as BallAddedEvent;
+		MonsterBallUnit unit = bae.Unit;
 		BallView bv;
 		GameObject ball = InitUnit(unit, out bv);
 		AddBallToUpdate(ball);
@@ -1828,8 +1828,8 @@ public class BallsGameView : MonoBehaviour
 	{
 		Sounds.Instance.PlayBallSick();
 				
-		CoughEvent ceHandler = evt as CoughEvent;
-		GameObject ball = GetBallObject(ceHandler.Unit);
+		CoughEvent ce = evt as CoughEvent;
+		GameObject ball = GetBallObject(ce.Unit);
 		AddBallToUpdate(ball);
 		ProcessNextEvent();
 	}
