@@ -548,7 +548,7 @@ public class BallsGameView : MonoBehaviour
 			MonsterBallUnit unit = units[i] as MonsterBallUnit;
 			
 			BallView bv;
-			GameObject obj = InitUnit(unit, out bv);
+			InitUnit(unit, out bv);
 			bv.UpdateMode();
 			bv.UpdateView();
 		}
@@ -1190,15 +1190,11 @@ public class BallsGameView : MonoBehaviour
 		{
 			Sounds.Instance.PlayDuplicatorMachine();
 			
-			MBTileModel tile = model.Grid.GetTile(splittedEvent.SplitTileId) as MBTileModel;
 			GridTile gt = grid.GetTile(splittedEvent.SplitTileId);
 			tileObject = gt.GetTileObject();
-			MBTileModel leftTile = model.Grid.GetLeft(tile) as MBTileModel;
-			MBTileModel rightTile = model.Grid.GetRight(tile) as MBTileModel;
 			
 			tileObject.SendMessage("EnableAnimations");
 			
-			MonsterBallUnit newUnit = splittedEvent.NewUnit;
 			MonsterBallUnit oldUnit = splittedEvent.Unit;
 			ball = GetBallObject(oldUnit);
 						
@@ -2264,7 +2260,7 @@ public class BallsGameView : MonoBehaviour
             if (Physics.Raycast(r, out hit, Mathf.Infinity))
             {
                 return;
-            };
+            }
 			
 			r = Camera.main.ScreenPointToRay(Input.mousePosition);
 			
@@ -2722,7 +2718,7 @@ public class BallsGameView : MonoBehaviour
 			}
 			else if (GameController.AI.DecisionException != null)
 			{
-				System.Exception e = GameController.AI.DecisionException;
+				Exception e = GameController.AI.DecisionException;
 				Debug.Log("[MONSTERBALL] Exception making decision!! " + e.Message + " " + e.StackTrace);
 				// A failed AI decision quits the application.
 				Application.Quit();
