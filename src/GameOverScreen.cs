@@ -51,7 +51,7 @@ public class GameOverScreen : MonoBehaviour, IGUIAlign
 	private float animationTime;
 	private bool animating;
 	
-	//sets align amanger
+	//sets align manager
 	void Start()
 	{
 		AlignManager.Instance.AddScreen(GUIScreens.GameOverMenu, this);
@@ -180,17 +180,16 @@ public class GameOverScreen : MonoBehaviour, IGUIAlign
     {
 		//place buttons panel to the left side of the screen
         Camera mainCamera = GUIController.Instance.GUICamera;
-		Vector3 wpoint;
-		wpoint = mainCamera.ScreenToWorldPoint(new Vector3(0, 0, mainCamera.nearClipPlane));
-        buttonPanel.transform.position = new Vector3(backButton.transform.position.x, backButton.transform.position.y, wpoint.z - backButton.renderer.bounds.extents.z);
+		Vector3 leftPoint;
+		leftPoint = mainCamera.ScreenToWorldPoint(new Vector3(0, 0, mainCamera.nearClipPlane));
+        buttonPanel.transform.position = new Vector3(backButton.transform.position.x, backButton.transform.position.y, leftPoint.z - backButton.renderer.bounds.extents.z);
 		
 		//place panel with rating and achievements to the right side of the screen
-		Camera camera = GUIController.Instance.GUICamera;
-		Vector3 wPoint = camera.ScreenToWorldPoint(new Vector3(Screen.width, 0, camera.nearClipPlane));
-		rating.transform.position = new Vector3(rating.transform.position.x, rating.transform.position.y, wPoint.z + rating.renderer.bounds.extents.z);
+		Vector3 rightPoint = mainCamera.ScreenToWorldPoint(new Vector3(Screen.width, 0, mainCamera.nearClipPlane));
+		rating.transform.position = new Vector3(rating.transform.position.x, rating.transform.position.y, rightPoint.z + rating.renderer.bounds.extents.z);
     }
 	
-	//dissable 'back' button clicked in game
+	//disable 'back' button clicked in game
     void AfterLoad(GUIScreens from)
     {
         GameObject backButtonInGame = this.transform.Find("GUICamera/logo/BackButton").gameObject;
@@ -213,7 +212,7 @@ public class GameOverScreen : MonoBehaviour, IGUIAlign
 		animating = false;
     }
 	
-	//dissable that player interrupted the game
+	//disable that player interrupted the game
 	void AfterUnload(GUIScreens to)
 	{
 		Interrupted = false;
@@ -248,8 +247,8 @@ public class GameOverScreen : MonoBehaviour, IGUIAlign
 			MeshFilter icon = achievementIcons[i].GetComponent(typeof(MeshFilter)) as MeshFilter;
 			icon.mesh = AchievementHelper.Instance.GetIconMesh(achievement);
 			
-			AchievementIconGameOver icon2 = achievementIcons[i].GetComponent(typeof(AchievementIconGameOver)) as AchievementIconGameOver;
-			icon2.levelFilter.mesh = AchievementHelper.Instance.GetLevelMesh(achievement);
+			AchievementIconGameOver gameOverIcon = achievementIcons[i].GetComponent(typeof(AchievementIconGameOver)) as AchievementIconGameOver;
+			gameOverIcon.levelFilter.mesh = AchievementHelper.Instance.GetLevelMesh(achievement);
 			i++;
 		}
 		

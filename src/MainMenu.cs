@@ -73,7 +73,7 @@ public class MainMenu : MonoBehaviour, IGUIAlign
 		
 		popupPanel.SetActiveRecursively(false);
 		
-		TextMesh txtMesh = (versionText.gameObject.GetComponent(typeof(TextMesh)) as TextMesh);
+		TextMesh txtMesh = versionText.gameObject.GetComponent(typeof(TextMesh)) as TextMesh;
 		txtMesh.text = GameVersion.Version;
 		
         popupAnimating = 0;
@@ -114,7 +114,7 @@ public class MainMenu : MonoBehaviour, IGUIAlign
                     script.url = info[1];
 
                     GUIButton button = popupPanel.GetComponent(typeof(GUIButton)) as GUIButton;
-                    (button as Behaviour).enabled = true;
+                    button.enabled = true;
                 }
             }
             else
@@ -142,7 +142,7 @@ public class MainMenu : MonoBehaviour, IGUIAlign
         }
     }
 
-    //triggers logogo animation
+    //triggers logo animation
     void AfterLoad(GUIScreens from)
     {
 		switch(from)
@@ -195,15 +195,15 @@ public class MainMenu : MonoBehaviour, IGUIAlign
     public void AlignElements()
     {
         Camera mainCamera = GUIController.Instance.GUICamera;
-		Vector3 wpoint;
-		Vector3 wPoint;
-		wpoint = mainCamera.ScreenToWorldPoint(new Vector3(0, 0, mainCamera.nearClipPlane));
-		wPoint = mainCamera.ScreenToWorldPoint(new Vector3(Screen.width, 0, mainCamera.nearClipPlane));
-		quitButton.transform.position = new Vector3(quitButton.transform.position.x, quitButton.transform.position.y, wpoint.z - 0.4f);
-		versionText.position = new Vector3(versionText.position.x, versionText.position.y, wPoint.z + 0.3f);
+		Vector3 leftPoint;
+		Vector3 rightPoint;
+		leftPoint = mainCamera.ScreenToWorldPoint(new Vector3(0, 0, mainCamera.nearClipPlane));
+		rightPoint = mainCamera.ScreenToWorldPoint(new Vector3(Screen.width, 0, mainCamera.nearClipPlane));
+		quitButton.transform.position = new Vector3(quitButton.transform.position.x, quitButton.transform.position.y, leftPoint.z - 0.4f);
+		versionText.position = new Vector3(versionText.position.x, versionText.position.y, rightPoint.z + 0.3f);
         
-		buyFullButton.transform.position = new Vector3(buyFullButton.transform.position.x, buyFullButton.transform.position.y, wpoint.z - 1.6f);
+		buyFullButton.transform.position = new Vector3(buyFullButton.transform.position.x, buyFullButton.transform.position.y, leftPoint.z - 1.6f);
 		Transform p = popupPanel.transform;
-        popupPanel.transform.position = new Vector3(p.position.x, p.position.y, wPoint.z + popupPanel.renderer.bounds.extents.z + 0.2f);
+        popupPanel.transform.position = new Vector3(p.position.x, p.position.y, rightPoint.z + popupPanel.renderer.bounds.extents.z + 0.2f);
     }
 }
