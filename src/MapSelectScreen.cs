@@ -43,13 +43,13 @@ public class MapSelectScreen : MonoBehaviour , IScrollListDispatcher
 	public Transform bottomPosition;
 	
 	private Material[] originalMaterialsToFade;
-	private FadeMaterials fM;
+	private FadeMaterials fadeMaterials;
 	
 	//flag that checks if screen is ready to display
     private bool ready = false;
 	
 	//Levels
-	private MonsterBallModel.LevelDescription[] descriptions;
+	private LevelDescription[] descriptions;
 	private static LevelManager.SortedBy sortedBy;
 	
     private static string selectedLevel = "";
@@ -90,7 +90,7 @@ public class MapSelectScreen : MonoBehaviour , IScrollListDispatcher
 		
 		foreach (GameObject go in obj)
 		{
-			GoToScreen goToScreen = (go.GetComponent(typeof(GoToScreen)) as GoToScreen);
+			GoToScreen goToScreen = go.GetComponent(typeof(GoToScreen)) as GoToScreen;
 			goToScreen.screen = GUIScreens.DemoMenu;
 		}
 	}
@@ -106,8 +106,8 @@ public class MapSelectScreen : MonoBehaviour , IScrollListDispatcher
 			Logo.Instance.ActivateLogoFading();
 		}
 
-		fM = GetComponent(typeof(FadeMaterials)) as FadeMaterials;
-        originalMaterialsToFade = fM.materialsToFade;
+		fadeMaterials = GetComponent(typeof(FadeMaterials)) as FadeMaterials;
+        originalMaterialsToFade = fadeMaterials.materialsToFade;
 		
 		RefreshDescriptions();
         Resort();
@@ -195,7 +195,7 @@ public class MapSelectScreen : MonoBehaviour , IScrollListDispatcher
 			ClearObjects();
 		}
 		
-		Material[] materialsToFade = new Material[fM.materialsToFade.Length + descriptions.Length];
+		Material[] materialsToFade = new Material[fadeMaterials.materialsToFade.Length + descriptions.Length];
 		GameObject[] levelObjects = new GameObject[descriptions.Length];
 		
 		//icons
@@ -207,7 +207,7 @@ public class MapSelectScreen : MonoBehaviour , IScrollListDispatcher
 			
 			LevelIcon icon = levelObjects[i].GetComponent(typeof(LevelIcon)) as LevelIcon;
 			
-			MonsterBallModel.LevelDescription description = descriptions[i];
+			LevelDescription description = descriptions[i];
 			
 			icon.icon.renderer.material.mainTexture = MapIconGenerator.GenerateIconForMapFromXML(description.Name, LevelManager.Instance.GetLevelByName(description.Name));
 			
@@ -241,18 +241,14 @@ public class MapSelectScreen : MonoBehaviour , IScrollListDispatcher
 			materialsToFade[i] = icon.icon.renderer.material;
 			i++;
 		}
-		fM.materialsToFade.CopyTo(materialsToFade, descriptions.Length);
-		fM.materialsToFade = materialsToFade;
+		fadeMaterials.materialsToFade.CopyTo(materialsToFade, descriptions.Length);
+		fadeMaterials.materialsToFade = materialsToFade;
 		controller.objects = levelObjects;
 		
 		int firstIndex = GetLevelIndex(selectedLevel);
 		if(firstIndex == -1)
 		{
 			firstIndex = levelObjects.Length / 2;
-		}
-		else
-		{
-			firstIndex = GetLevelIndex(selectedLevel);
 		}
 		SendMessage("InitScrollList", firstIndex);
 		
@@ -263,7 +259,7 @@ public class MapSelectScreen : MonoBehaviour , IScrollListDispatcher
 	{
 		for(int i = 0; i < descriptions.Length; i++)
 		{
-			MonsterBallModel.LevelDescription description = descriptions[i];
+			LevelDescription description = descriptions[i];
 			if(description.Name == name)
 			{
 				return i;
@@ -275,8 +271,7 @@ public class MapSelectScreen : MonoBehaviour , IScrollListDispatcher
 	//clears object for fading purposes
 	void ClearObjects()
 	{
-        FadeMaterials fM = GetComponent(typeof(FadeMaterials)) as FadeMaterials;
-        fM.materialsToFade = originalMaterialsToFade;
+        fadeMaterials.materialsToFade = originalMaterialsToFade;
         
 		foreach(GameObject go in controller.objects)
 		{
@@ -289,12 +284,12 @@ public class MapSelectScreen : MonoBehaviour , IScrollListDispatcher
 	public void CurrentIndex(int index)
 	{
 		currentIndex = index;
-		MonsterBallModel.LevelDescription description = descriptions[index];
+		LevelDescription description = descriptions[index];
         selectedLevel = description.Name;
 		LevelManager.Instance.ActiveIndex = LevelManager.Instance.GetLevelId(description.Name);
 	}
 	
-	//uptdates sort buttons
+	//updates sort buttons
 	private void UpdateSortButtons()
 	{
 		sortName.mesh = nameOff;
