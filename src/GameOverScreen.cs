@@ -212,7 +212,7 @@ public class GameOverScreen : MonoBehaviour, IGUIAlign
 		animating = false;
     }
 	
-	//disable that player interrupted the game
+	//clears the interrupted flag and the achievements panel
 	void AfterUnload(GUIScreens to)
 	{
 		Interrupted = false;
